@@ -1,0 +1,6 @@
+namespace Geoglyph.Viewport
+{
+    public class PlayerViewportSystem : ViewportIntersectionSystem
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class LogoutButton : MonoBehaviour {
+    public void OnClick()
+    {
+        Application.LoadLevel("Login");
+    }
+}

@@ -1,0 +1,52 @@
+using I2.Loc;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class RegisterButton : MonoBehaviour
+{
+    public GameObject loginScreen;
+    public GameObject registerScreen;
+    public InputField loginEmail;
+    public InputField loginPassword;
+    public InputField emailField;
+    public InputField nicknameField;
+    public InputField passwordField;
+
+    public void OnClick()
+    {
+        string email = emailField.text;
+        string nickname = nicknameField.text;
+        string password = passwordField.text;
+
+        if (string.IsNullOrEmpty(email) || string.IsNullOrEmpty(nickname) || string.IsNullOrEmpty(password))
+        {
+            string messageS = ScriptLocalization.Get("DIALOG_EMAIL_NICK_OR_PASSWORD_MISSING");
+            InfoDialog.Show(messageS);
+        }
+        else if (nickname.Length > 20)
+        {
+            string messageS = ScriptLocalization.Get("DIALOG_NICKNAME_TOO_LONG");
+            InfoDialog.Show(messageS);
+        }
+        else
+        {
+            Debug.Log("Register user " + email + " - " + nickname);
+            Geoglyph.Django.DjangoService.RegisterPlayer(email, nickname, password, OnRegisterResponse);
+
+            PlayerPrefs.SetString("email", email);
+            PlayerPrefs.SetString("password", password);
+        }
+    }
+
+    private void OnRegisterResponse(bool ok, string message){
+        Debug.Log("Register response: " + ok + "; Message: " + message);
+        InfoDialog.Show(message);
+        
+        if (ok) {
+            loginEmail.text = emailField.text;
+            loginPassword.text = passwordField.text;
+            loginScreen.SetActive(true);
+            registerScreen.SetActive(false);
+        }
+    }
+}

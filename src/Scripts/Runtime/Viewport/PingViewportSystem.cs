@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Geoglyph.Viewport
+{
+    public class PingViewportSystem : ViewportIntersectionSystem
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Geoglyph.Viewport
+{
+    public class InvariantScale : MonoBehaviour
+    {
+        public Vector2 invariantScale;
+    }
+}

@@ -306,5 +306,100 @@ namespace Geoglyph.Game
             CmdSendPing(worldPosition);
 
         }
+
+        /// <summary>
+        /// Sends CmdVoteActionMode to the server (UNET's generated call).
+        /// </summary>
+        public void CallCmdVoteActionMode(GameObject initiator)
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdVoteActionMode called on server.");
+                return;
+            }
+            if (base.isServer)
+            {
+                CmdVoteActionMode(initiator);
+                return;
+            }
+        }
+
+        /// <summary>
+        /// Sends CmdVoteStay to the server (UNET's generated call).
+        /// </summary>
+        public void CallCmdVoteStay()
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdVoteStay called on server.");
+                return;
+            }
+            if (base.isServer)
+            {
+                CmdVoteStay();
+                return;
+            }
+        }
+
+        /// <summary>
+        /// Sends CmdSpawnTower to the server (UNET's generated call).
+        /// </summary>
+        public void CallCmdSpawnTower()
+        {
+            if (!NetworkClient.active)
+            {
+                Debug.LogError("Command function CmdSpawnTower called on server.");
+                return;
+            }
+            if (base.isServer)
+            {
+                CmdSpawnTower();
+                return;
+            }
+        }
+
+        /// <summary>
+        /// The synced score (UNET's generated setter).
+        /// </summary>
+        public int Networkscore
+        {
+            get
+            {
+                return score;
+            }
+            set
+            {
+                int num = value;
+                if (NetworkServer.localClientActive && !base.syncVarHookGuard)
+                {
+                    base.syncVarHookGuard = true;
+                    this.OnScoreChanged(value);
+                    base.syncVarHookGuard = false;
+                }
+                base.SetSyncVar<int>(num, ref score, 2u);
+            }
+        }
+
+        /// <summary>
+        /// The synced number of available towers (UNET's generated setter).
+        /// </summary>
+        public int NetworkavailableTowers
+        {
+            get
+            {
+                return availableTowers;
+            }
+            set
+            {
+                int num = value;
+                if (NetworkServer.localClientActive && !base.syncVarHookGuard)
+                {
+                    base.syncVarHookGuard = true;
+                    this.OnAvailableTowersChanged(value);
+                    base.syncVarHookGuard = false;
+                }
+                base.SetSyncVar<int>(num, ref availableTowers, 4u);
+            }
+        }
     }
 }

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Geoglyph.Django;
-using Geoglyph.Emas;
 using Geoglyph.Framework;
 using Geoglyph.Layers;
 using Geoglyph.Notification;
-using Geoglyph.Scanner;
 using Geoglyph.Session;
 using Geoglyph.Votes;
 using I2.Loc;

@@ -96,7 +96,7 @@ namespace Geoglyph.Game
         {
             CameraController camCon = Camera.main.GetComponent<CameraController>();
 
-            if (camCon.cameraMode == CameraController.CameraMode.FREE)
+            if (camCon.cameraMode == CameraController.CameraMode.DRAG)
             {
                 camCon.cameraMode = CameraController.CameraMode.FOLLOW;
             }
@@ -118,7 +118,7 @@ namespace Geoglyph.Game
             {
                 buttonMapViewModeImage.color = GameTheming.mapViewModeButtonColorCentered;
             }
-            else if (camMode == CameraController.CameraMode.FREE)
+            else if (camMode == CameraController.CameraMode.DRAG)
             {
                 buttonMapViewModeImage.color = GameTheming.mapViewModeButtonColorNotCentered;
             }

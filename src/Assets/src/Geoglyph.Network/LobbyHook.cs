@@ -1,6 +1,5 @@
 using UnityEngine.Networking;
 using UnityEngine;
-using Geoglyph.Team;
 using Geoglyph.Session;
 using Geoglyph.Framework;
 

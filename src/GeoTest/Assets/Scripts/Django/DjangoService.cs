@@ -9,12 +9,12 @@ using Geoglyph;
 using Geoglyph.Session;
 using Geoglyph.Framework;
 using Geoglyph.Framework.Extensions;
+using Extensions = Geoglyph.Framework.Extensions.Extensions;
 using Geogylph.Framework.AsyncTask;
 using Newtonsoft.Json.Linq;
 using Geoglyph.Game;
 using System.Globalization;
 using Geoglyph.Location;
-using Geoglyph.Map;
 using Geoglyph.Network;
 
 using Action = System.Action; 
@@ -315,7 +315,7 @@ namespace Geoglyph.Django
                 if (www.error != null)
                 {				
                     Debug.Log("Could not load configuration from server at " + url + " : " + www.error);
-                    TextAsset defaultConf = Resources.Load("defaultConfig") as TextAsset;
+                    TextAsset defaultConf = Resources.Load("Configurations/defaultConfig") as TextAsset;
                     config = JObject.Parse(defaultConf.text);
                     
                 }

@@ -3,16 +3,12 @@ using System;
 
 namespace UnityEngine;
 
-/// <summary>Inspector heading (no effect).</summary>
 public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
 
-/// <summary>Inspector slider range (no effect).</summary>
 public class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
 
-/// <summary>Inspector spacing (no effect).</summary>
 public class SpaceAttribute : Attribute { public SpaceAttribute(float height) { } }
 
-/// <summary>Hidden in the inspector (no effect).</summary>
 public sealed class HideInInspector : Attribute { }
 
 /// <summary>A private field that Instantiate copies.</summary>

@@ -22,7 +22,6 @@ public abstract class UnityEventBase
     }
 }
 
-/// <summary>An event without arguments.</summary>
 public class UnityEvent : UnityEventBase
 {
     public void AddListener(UnityAction call) => listeners.Add(call);
@@ -30,7 +29,6 @@ public class UnityEvent : UnityEventBase
     public void Invoke() { foreach (UnityAction call in listeners.ToArray()) call(); }
 }
 
-/// <summary>An event with one argument.</summary>
 public abstract class UnityEvent<T0> : UnityEventBase
 {
     public void AddListener(UnityAction<T0> call) => listeners.Add(call);

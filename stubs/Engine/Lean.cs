@@ -4,7 +4,6 @@ using UnityEngine;
 
 namespace Lean;
 
-/// <summary>A finger that tapped.</summary>
 public class LeanFinger
 {
     public Vector2 ScreenPosition;

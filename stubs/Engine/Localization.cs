@@ -6,7 +6,6 @@ using UnityEngine;
 
 namespace I2.Loc;
 
-/// <summary>Translated terms.</summary>
 public static class ScriptLocalization
 {
     /// <summary>The term in the current language (else the first language), or null when unknown.</summary>

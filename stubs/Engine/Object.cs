@@ -104,7 +104,6 @@ public sealed class GameObject : Object
     public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.Active().Where(g => g.tag == tag).ToArray();
 }
 
-/// <summary>A part of a GameObject.</summary>
 public class Component : Object
 {
     public GameObject gameObject { get; internal set; }
@@ -112,12 +111,10 @@ public class Component : Object
     public string tag { get => gameObject.tag; set => gameObject.tag = value; }
     public override string name { get => gameObject.name; set => gameObject.name = value; }
     public T GetComponent<T>() => gameObject.GetComponent<T>();
-    public Component GetComponent(Type type) => gameObject.GetComponent(type);
     public T[] GetComponents<T>() => gameObject.GetComponents<T>();
     public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
 }
 
-/// <summary>A component that can be enabled and disabled.</summary>
 public class Behaviour : Component
 {
     [SerializeField] bool _enabled = true;
@@ -159,7 +156,6 @@ public class MonoBehaviour : Behaviour
     public void CancelInvoke(string methodName) => Engine.CancelTimers(this, methodName);
 }
 
-/// <summary>Base of what a coroutine can wait for.</summary>
 public class YieldInstruction { }
 
 /// <summary>A running coroutine; yield it to wait until it ends.</summary>
@@ -174,12 +170,10 @@ public sealed class Coroutine : YieldInstruction
     internal bool done;
 }
 
-/// <summary>Waits the given game time.</summary>
 public sealed class WaitForSeconds : YieldInstruction
 {
     internal readonly float seconds;
     public WaitForSeconds(float seconds) { this.seconds = seconds; }
 }
 
-/// <summary>Waits until the end of the frame.</summary>
 public sealed class WaitForEndOfFrame : YieldInstruction { }

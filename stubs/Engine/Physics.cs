@@ -48,14 +48,12 @@ public abstract class Collider2D : Behaviour
     }
 }
 
-/// <summary>A circle.</summary>
 public class CircleCollider2D : Collider2D
 {
     public float radius = 0.5f;
     internal float Radius { get { Vector2 s = Scale(Vector2.one); return radius * Math.Max(s.x, s.y); } }
 }
 
-/// <summary>An axis-aligned box.</summary>
 public class BoxCollider2D : Collider2D
 {
     public Vector2 size = Vector2.one;
@@ -68,7 +66,6 @@ public class MeshCollider : Component
     public Mesh sharedMesh;
 }
 
-/// <summary>3D queries.</summary>
 public static class Physics
 {
     /// <summary>Whether the ray hits a triangle (either side) of a mesh collider on an active object whose layer is in layerMask.</summary>

@@ -58,7 +58,6 @@ public sealed class WWW
     }
 }
 
-/// <summary>Form fields for a POST.</summary>
 public sealed class WWWForm
 {
     internal readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
@@ -66,7 +65,6 @@ public sealed class WWWForm
     public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString(CultureInfo.InvariantCulture));
 }
 
-/// <summary>Assets by path.</summary>
 public static class Resources
 {
     /// <summary>The asset the host registered under path, else a TextAsset for the file Resources/path.* beside the program, else null.</summary>
@@ -124,7 +122,6 @@ public static class PlayerPrefs
     internal static void Unload() => s_values = null;
 }
 
-/// <summary>The running program.</summary>
 public static class Application
 {
     public static string loadedLevelName { get; internal set; } = "";
@@ -136,19 +133,16 @@ public static class Application
     public static void Quit() => Engine.QuitRequested = true;
 }
 
-/// <summary>The display.</summary>
 public static class Screen
 {
     public static int sleepTimeout { get; set; }
 }
 
-/// <summary>Values for Screen.sleepTimeout.</summary>
 public static class SleepTimeout
 {
     public const int NeverSleep = -1;
 }
 
-/// <summary>Device input the host feeds.</summary>
 public static class Input
 {
     public static Compass compass { get; } = new Compass();
@@ -161,10 +155,8 @@ public sealed class Compass
     public float trueHeading { get; set; }
 }
 
-/// <summary>State of the location service.</summary>
 public enum LocationServiceStatus { Stopped, Initializing, Running, Failed }
 
-/// <summary>A GPS fix.</summary>
 public struct LocationInfo
 {
     public float latitude, longitude, horizontalAccuracy, verticalAccuracy;

@@ -39,10 +39,8 @@ public class Renderer : Component
     }
 }
 
-/// <summary>Renders a MeshFilter's mesh (nothing is drawn).</summary>
 public class MeshRenderer : Renderer { }
 
-/// <summary>Renders a sprite (nothing is drawn).</summary>
 public class SpriteRenderer : Renderer
 {
     public Color color = Color.white;
@@ -67,7 +65,6 @@ public class LineRenderer : Renderer
     public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
 }
 
-/// <summary>Text shown in the world (nothing is drawn).</summary>
 public class TextMesh : Component
 {
     public string text = "";
@@ -97,7 +94,6 @@ public class Material : Object
     public void SetVector(string name, Vector3 value) => _values[name] = value;
 }
 
-/// <summary>Triangles over vertices.</summary>
 public class Mesh : Object
 {
     Vector3[] _vertices = new Vector3[0];
@@ -167,7 +163,6 @@ public class Mesh : Object
     }
 }
 
-/// <summary>One mesh for Mesh.CombineMeshes.</summary>
 public struct CombineInstance
 {
     public Mesh mesh;
@@ -181,7 +176,6 @@ public class MeshFilter : Component
     public Mesh sharedMesh { get => _mesh; set => _mesh = value; }
 }
 
-/// <summary>What a camera clears before drawing.</summary>
 public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
 
 /// <summary>An orthographic camera looking along +z around its position (rotation ignored).</summary>
@@ -206,7 +200,6 @@ public class Camera : Behaviour
     public void Render() { }
 }
 
-/// <summary>Particles (nothing is shown).</summary>
 public class ParticleSystem : Component
 {
     public bool isPlaying { get; private set; }
@@ -214,13 +207,10 @@ public class ParticleSystem : Component
     public void Stop() => isPlaying = false;
 }
 
-/// <summary>An image asset (blank).</summary>
 public class Sprite : Object { }
 
-/// <summary>A sound asset (blank).</summary>
 public class AudioClip : Object { }
 
-/// <summary>Plays clips (nothing is heard).</summary>
 public class AudioSource : Behaviour
 {
     public AudioClip clip;
@@ -232,7 +222,6 @@ public class AudioSource : Behaviour
     public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
 }
 
-/// <summary>A text file from Resources.</summary>
 public class TextAsset : Object
 {
     public TextAsset(string text) { this.text = text; }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Transform and RectTransform (UnityEngine): positions add up the hierarchy; rotation and scale are kept as set.
+// Stand-in for Unity's Transform and RectTransform (UnityEngine): positions add up the hierarchy; angles and scale are kept as set.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -13,17 +13,12 @@ public class Transform : Component, IEnumerable
     public Vector3 localPosition { get; set; }
     public Vector3 localScale { get; set; } = Vector3.one;
     public Vector3 localEulerAngles { get; set; }
+    public Vector3 eulerAngles { get; set; }
 
     public Vector3 position
     {
         get => _parent == null ? localPosition : _parent.position + localPosition;
         set => localPosition = _parent == null ? value : value - _parent.position;
-    }
-
-    public Vector3 eulerAngles
-    {
-        get => _parent == null ? localEulerAngles : _parent.eulerAngles + localEulerAngles;
-        set => localEulerAngles = _parent == null ? value : value - _parent.eulerAngles;
     }
 
     public Transform parent { get => _parent; set => SetParent(value); }
@@ -32,16 +27,14 @@ public class Transform : Component, IEnumerable
     public Transform GetChild(int index) => children[index];
     public void SetParent(Transform parent) => SetParent(parent, true);
 
-    /// <summary>Moves under parent (null: to the root), keeping the world position and angles or the local ones.</summary>
+    /// <summary>Moves under parent (null: to the root), keeping the world position or the local one.</summary>
     public void SetParent(Transform parent, bool worldPositionStays)
     {
-        Vector3 pos = position, angles = eulerAngles;
+        Vector3 pos = position;
         _parent?.children.Remove(this);
         _parent = parent;
         parent?.children.Add(this);
-        if (!worldPositionStays) return;
-        position = pos;
-        eulerAngles = angles;
+        if (worldPositionStays) position = pos;
     }
 
     public Transform Find(string name) => children.Find(c => c.name == name);
@@ -53,6 +46,7 @@ public class Transform : Component, IEnumerable
         localPosition = other.localPosition;
         localScale = other.localScale;
         localEulerAngles = other.localEulerAngles;
+        eulerAngles = other.eulerAngles;
     }
 
     internal void Take(Transform old)

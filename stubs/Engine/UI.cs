@@ -5,27 +5,23 @@ using UnityEngine.Events;
 
 namespace UnityEngine.UI;
 
-/// <summary>Base of drawn UI elements.</summary>
 [RequireComponent(typeof(RectTransform))]
 public class Graphic : MonoBehaviour
 {
     public Color color = Color.white;
 }
 
-/// <summary>A label.</summary>
 public class Text : Graphic
 {
     public string text = "";
 }
 
-/// <summary>An image.</summary>
 public class Image : Graphic
 {
     public Sprite sprite;
     public float fillAmount = 1f;
 }
 
-/// <summary>Base of UI controls.</summary>
 [RequireComponent(typeof(RectTransform))]
 public class Selectable : MonoBehaviour { }
 
@@ -44,7 +40,6 @@ public class Toggle : Selectable
     public class ToggleEvent : UnityEvent<bool> { }
 }
 
-/// <summary>A text entry.</summary>
 public class InputField : Selectable
 {
     public string text = "";
@@ -87,7 +82,6 @@ public class Dropdown : Selectable
     public class DropdownEvent : UnityEvent<int> { }
 }
 
-/// <summary>Layout (there is none).</summary>
 public static class LayoutRebuilder
 {
     public static void MarkLayoutForRebuild(RectTransform rect) { }

@@ -62,7 +62,6 @@ public struct Quaternion
     public static Quaternion identity => new Quaternion { w = 1 };
 }
 
-/// <summary>An RGBA colour with components 0..1.</summary>
 public struct Color
 {
     public float r, g, b, a;
@@ -87,7 +86,6 @@ public struct Color32
     static byte B(float v) => (byte)Math.Round(Mathf.Clamp01(v) * 255f);
 }
 
-/// <summary>A rectangle from (x, y) with width and height.</summary>
 public struct Rect
 {
     public float x, y, width, height;
@@ -98,7 +96,6 @@ public struct Rect
     public float yMax => y + height;
 }
 
-/// <summary>An axis-aligned box.</summary>
 public struct Bounds
 {
     public Vector3 center, size;
@@ -108,7 +105,6 @@ public struct Bounds
     public Vector3 max => center + extents;
 }
 
-/// <summary>Float math helpers.</summary>
 public static class Mathf
 {
     public const float PI = (float)Math.PI, Infinity = float.PositiveInfinity;

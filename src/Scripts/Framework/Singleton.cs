@@ -3,7 +3,7 @@ using UnityEngine;
 namespace Geoglyph.Framework
 {
     /// <summary>
-    /// A component of which one instance exists for the whole run; it is made on first use when the scene holds none.
+    /// A component of which one instance exists for the whole run; the scene's one lasts across scene loads, and one is made on first use when the scene holds none.
     /// </summary>
     public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
     {
@@ -26,6 +26,19 @@ namespace Geoglyph.Framework
                     DontDestroyOnLoad(_instance.gameObject);
                 }
                 return _instance;
+            }
+        }
+
+        private void OnEnable()
+        {
+            if (_instance == null || _instance == this)
+            {
+                _instance = this as T;
+                DontDestroyOnLoad(gameObject);
+            }
+            else
+            {
+                Destroy(gameObject);
             }
         }
     }

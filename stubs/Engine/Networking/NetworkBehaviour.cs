@@ -16,6 +16,13 @@ namespace UnityEngine.Networking
         internal bool spawned, clientStarted, localPlayer;
         readonly Dictionary<FieldInfo, object> _seen = new Dictionary<FieldInfo, object>();
 
+        /// <summary>Takes the SyncVars' first values, so that a change made before the spawn (on a host, through the
+        /// weaver's setter) still reaches its hook.</summary>
+        public NetworkBehaviour()
+        {
+            Snapshot();
+        }
+
         /// <summary>True once spawned on a running server.</summary>
         public bool isServer { get { return spawned && NetworkServer.active; } }
 

@@ -102,7 +102,6 @@ namespace UnityEngine.Networking
             foreach (var nb in fresh)
             {
                 nb.spawned = true;
-                nb.Snapshot();
                 spawned.Add(nb);
             }
             foreach (var nb in fresh)

@@ -111,6 +111,9 @@ namespace Geoglyph.Host
                 d.cancelButton = Ui.Button(confirm, "ConfirmDialogCancel");
             });
             Engine.RegisterPrefab("Prefabs/Dialogs/ConfirmDialog", confirm);
+
+            // The action countdown is an animation: a blank placeholder.
+            Engine.RegisterPrefab("Prefabs/Dialogs/CountdownDialog", Ui.Obj(null, "CountdownDialog"));
         }
 
         static void CreatePlayers()

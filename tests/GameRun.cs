@@ -2,6 +2,8 @@ using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Geoglyph.Tests;
 
 /// <summary>Runs the backend stand-in and the host as separate processes, as a player would.</summary>

@@ -38,6 +38,7 @@ namespace Geoglyph.Framework
             }
             else
             {
+                enabled = false;
                 Destroy(gameObject);
             }
         }

@@ -50,9 +50,6 @@ public static class Engine
     internal static event Action NetworkTick;
     internal static event Action LevelLoaded;
 
-    /// <summary>The scene objects (neither destroyed nor assets), in creation order.</summary>
-    internal static IEnumerable<GameObject> LiveObjects => s_objects.Where(g => g.live).ToArray();
-
     internal static GameObject[] Active() => s_objects.Where(g => g.live && g.activeInHierarchy).ToArray();
 
     internal static void Register(GameObject go) => s_objects.Add(go);
@@ -83,7 +80,7 @@ public static class Engine
         Lean.LeanTouch.EndFrame();
     }
 
-    /// <summary>Destroys every object, clears levels, prefabs, timers, coroutines and loaded prefs, and sets Time back to 0.</summary>
+    /// <summary>Destroys every object, clears levels, prefabs, timers, coroutines and loaded prefs; Time back to 0, Random back to seed 0.</summary>
     public static void Reset()
     {
         foreach (var go in s_objects.Where(g => g.transform.parent == null).ToArray()) DestroyNow(go);
@@ -98,6 +95,7 @@ public static class Engine
         frame = 0;
         time = 0;
         Time.deltaTime = 0;
+        Random.InitState(0);
         QuitRequested = false;
         Application.loadedLevelName = "";
         PlayerPrefs.Unload();

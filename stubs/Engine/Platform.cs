@@ -160,7 +160,6 @@ public enum LocationServiceStatus { Stopped, Initializing, Running, Failed }
 public struct LocationInfo
 {
     public float latitude, longitude, horizontalAccuracy, verticalAccuracy;
-    public double timestamp;
 }
 
 /// <summary>The GPS: Stopped until Start, then Initializing, Running once a fix exists; the host feeds it through Fix.</summary>
@@ -179,8 +178,7 @@ public sealed class LocationService
         _fixed = true;
         lastData = new LocationInfo
         {
-            latitude = latitude, longitude = longitude, horizontalAccuracy = horizontalAccuracy, verticalAccuracy = horizontalAccuracy,
-            timestamp = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() / 1000.0
+            latitude = latitude, longitude = longitude, horizontalAccuracy = horizontalAccuracy, verticalAccuracy = horizontalAccuracy
         };
     }
 }

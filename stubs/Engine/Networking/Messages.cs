@@ -13,7 +13,6 @@ namespace UnityEngine.Networking
     public class MsgType
     {
         /// <summary>A lobby player's ready state.</summary>
-        public const short LobbyReadyToBegin = 43;
 
         /// <summary>A client loaded the play scene.</summary>
         public const short LobbySceneLoaded = 44;

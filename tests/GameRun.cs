@@ -10,7 +10,7 @@ namespace Geoglyph.Tests;
 public static class GameRun
 {
     static readonly string Root = FindRoot();
-    static readonly string Configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent!.Parent!.Name;
+    static readonly string Configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent!.Name;
     static readonly Lazy<string> SharedBackend = new(() => StartBackend(out _));
 
     /// <summary>The address of a backend stand-in shared by the tests of this run.</summary>

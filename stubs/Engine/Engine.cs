@@ -80,7 +80,7 @@ public static class Engine
         Lean.LeanTouch.EndFrame();
     }
 
-    /// <summary>Destroys every object, clears levels, prefabs, timers, coroutines and loaded prefs; Time back to 0, Random back to seed 0.</summary>
+    /// <summary>Destroys every object, clears levels, prefabs, timers, coroutines, loaded prefs and input; Time back to 0, Random back to seed 0.</summary>
     public static void Reset()
     {
         foreach (var go in s_objects.Where(g => g.transform.parent == null).ToArray()) DestroyNow(go);
@@ -99,6 +99,8 @@ public static class Engine
         QuitRequested = false;
         Application.loadedLevelName = "";
         PlayerPrefs.Unload();
+        Input.compass = new Compass();
+        Input.location = new LocationService();
         Lean.LeanTouch.Clear();
     }
 

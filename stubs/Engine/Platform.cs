@@ -145,8 +145,8 @@ public static class SleepTimeout
 
 public static class Input
 {
-    public static Compass compass { get; } = new Compass();
-    public static LocationService location { get; } = new LocationService();
+    public static Compass compass { get; internal set; } = new Compass();
+    public static LocationService location { get; internal set; } = new LocationService();
 }
 
 /// <summary>The compass; the host sets trueHeading.</summary>

@@ -434,18 +434,32 @@ public class JobTests
             tap ConfirmDialogOk
             wait 0.5
             show
-            """));
+            tap NewSessionButton
+            tap DifficultyNextButton
+            tap StartSessionButton
+            tap GpsCalibAccept
+            wait 1
+            show
+            tap LobbyBackButton
+            wait 0.5
+            show
+            """ + "\n" + Session(Custom("50 2 3 1 3 600")) + "show"));
         Assert.Contains($"MenuNickname: {nick}\nMenuEmail: {email}\nSkipExplorationButton: [button]", s[0]);
         Assert.Contains("MapButton: [button]", s[0]);
         Assert.DoesNotContain("MoreButton", s[0]);
         Assert.Contains($"LobbyTitle: Lobby\nLobbyPlayerName: {nick}", s[1]);
         Assert.DoesNotContain("MenuNickname", s[1]);
+        Assert.DoesNotContain("ReadyButton", s[1]);
         Assert.DoesNotContain("LobbyTitle", s[2]);
         Assert.DoesNotContain("MenuNickname", s[2]);
         Assert.Contains("ConfirmDialogText: Leave the game? Your progress will be lost.", s[3]);
         Assert.Contains("level: Game", s[4]);
         Assert.Contains("ConfirmDialogText: Leave the game and go back to the menu?", s[4]);
         Assert.Contains("level: MainMenu", s[5]);
+        Assert.Contains("level: Lobby\nLobbyTitle: Lobby\nReadyButton: [button]\nLobbyBackButton: [button]", s[6]);
+        Assert.Contains("level: MainMenu", s[7]);
+        Assert.DoesNotContain("Lobby", s[7]);
+        Assert.Contains("level: Game", s[8]);
 
         var quit = Shows(GameRun.Play(Account(Id() + "@x.com", "Ann") + Session(Custom("50 2 3 1 3 600"))
             + "tap MoreButton\ntap MenuDropDown\ntap QuitButton\nshow\ntap ConfirmDialogOk\nshow"));

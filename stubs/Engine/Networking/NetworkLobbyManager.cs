@@ -25,6 +25,9 @@ namespace UnityEngine.Networking
             return true;
         }
 
+        /// <summary>Called on the client when it enters the lobby.</summary>
+        public virtual void OnLobbyClientEnter() { }
+
         internal override void ServerCheckPlayers()
         {
             var c = NetworkClient.local;
@@ -35,6 +38,7 @@ namespace UnityEngine.Networking
             var player = Instantiate(lobbyPlayerPrefab.gameObject);
             DontDestroyOnLoad(player);
             NetworkServer.ReplacePlayerForConnection(c.connection, player, 0);
+            OnLobbyClientEnter();
         }
 
         internal void CheckReadyToBegin()

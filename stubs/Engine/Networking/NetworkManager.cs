@@ -66,7 +66,10 @@ namespace UnityEngine.Networking
         public void StopServer()
         {
             NetworkServer.Shutdown();
+            if (client == null)
+                return;
             client = null;
+            OnStopClient();
         }
 
         /// <summary>Stops the client and the in-process server it connected to.</summary>
@@ -92,6 +95,9 @@ namespace UnityEngine.Networking
         {
             Application.LoadLevel(newSceneName);
         }
+
+        /// <summary>Called when the local client stops.</summary>
+        public virtual void OnStopClient() { }
 
         internal virtual void ServerCheckPlayers() { }
 

@@ -11,6 +11,11 @@ namespace Geoglyph.Network
     public class GeoglyphLobbyManager : NetworkLobbyManager
     {
         /// <summary>
+        /// The lobby canvas, kept across levels; hidden while no lobby is shown.
+        /// </summary>
+        private GameObject _lobbyCanvas;
+
+        /// <summary>
         /// Sets the scenes' defaults (lobby "Lobby", play "Game").
         /// </summary>
         public GeoglyphLobbyManager()
@@ -61,6 +66,26 @@ namespace Geoglyph.Network
 
             if (toMenu)
                 Application.LoadLevel("MainMenu");
+        }
+
+        /// <summary>
+        /// Shows the lobby canvas again when the client enters a lobby.
+        /// </summary>
+        public override void OnLobbyClientEnter()
+        {
+            if (_lobbyCanvas == null)
+                _lobbyCanvas = GameObject.FindWithTag("Lobby");
+            if (_lobbyCanvas != null)
+                _lobbyCanvas.SetActive(true);
+        }
+
+        /// <summary>
+        /// Hides the lobby canvas when the client leaves.
+        /// </summary>
+        public override void OnStopClient()
+        {
+            if (_lobbyCanvas != null)
+                _lobbyCanvas.SetActive(false);
         }
 
         /// <summary>

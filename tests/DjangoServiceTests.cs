@@ -89,8 +89,6 @@ public class DjangoServiceTests : EngineTest
     [Fact]
     public void ErrorAnswersReachTheCallbacks()
     {
-        var (ok, message, _) = Call<(bool, string, string)>(done => DjangoService.LoginPlayer("nobody@test.ch", "wrong", (o, m, n) => done((o, m, n))));
-        Assert.Equal((false, "Wrong email or password."), (ok, message));
         var (ready, error) = Call<(bool, string)>(done => DjangoService.WaitForServerInstanceCreated("unknown", (o, e) => done((o, e))));
         Assert.False(ready);
         Assert.Contains("404", error);

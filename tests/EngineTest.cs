@@ -62,4 +62,17 @@ public abstract class EngineTest
         gm.voteManager = gm.gameObject.AddComponent<VoteManager>();
         return gm;
     }
+
+    /// <summary>An EMA (not spawned) at the given place.</summary>
+    protected static EmaHandler NewEma(Vector3 at)
+    {
+        var go = new GameObject("Ema", typeof(CircleCollider2D)) { tag = "Enemy" };
+        go.SetActive(false); // Awake needs the particle systems
+        go.transform.position = at;
+        var ema = go.AddComponent<EmaHandler>();
+        ema.mainParticleSystem = new GameObject("Main", typeof(ParticleSystem), typeof(MeshRenderer));
+        ema.imploParticleSystem = new GameObject("Implo", typeof(ParticleSystem), typeof(MeshRenderer));
+        go.SetActive(true);
+        return ema;
+    }
 }

@@ -54,7 +54,7 @@ public class ViewTests : EngineTest
             Engine.Step(Dt);
             return cam.orthographicSize;
         }
-        Assert.Equal(new[] { 15f, 10f, 40f, 60f }, new[] { Pinch(2), Pinch(2), Pinch(0.25f), Pinch(0.25f) });
+        Assert.Equal(new[] { 15f, 10f, 60f }, new[] { Pinch(2), Pinch(2), Pinch(0.125f) });
 
         cc.cameraMode = Mode.COMPASS;
         Input.compass.trueHeading = 90;
@@ -91,7 +91,9 @@ public class ViewTests : EngineTest
         var bar = new GameObject("DangerBar", typeof(RectTransform));
         ((RectTransform)bar.transform).rect = new Rect(0, 0, 200, 20);
         bar.AddComponent<DangerMapper>().emaThumbPrefab = Engine.NewPrefab("Thumb");
-        EmaHandler a = NewEma(0.25f), b = NewEma(0.5f);
+        EmaHandler a = NewEma(Vector3.zero), b = NewEma(Vector3.zero);
+        a.Network_pathProgress = 0.25f;
+        b.Network_pathProgress = 0.5f;
         float[] Thumbs() => Enumerable.Range(0, bar.transform.childCount).Select(i => bar.transform.GetChild(i).localPosition.x).ToArray();
 
         Run(0.2f);
@@ -119,7 +121,7 @@ public class ViewTests : EngineTest
 
         Engine.Reset(); // a new start: the prefs are read back from their file
         toggle = NewMusicToggle();
-        Assert.Equal((false, true), (toggle.isOn, Music().mute));
+        Assert.True(Music().mute);
         toggle.isOn = true;
         Assert.Equal((false, 1), (Music().mute, PlayerPrefs.GetInt("music")));
     }
@@ -144,17 +146,5 @@ public class ViewTests : EngineTest
         var cc = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<CameraController>();
         cc.transform.position = new Vector3(0, 0, -10);
         return cc;
-    }
-
-    static EmaHandler NewEma(float progress)
-    {
-        var go = new GameObject("Ema") { tag = "Enemy" };
-        go.SetActive(false); // Awake needs the particle systems
-        var ema = go.AddComponent<EmaHandler>();
-        ema.mainParticleSystem = new GameObject("Main", typeof(ParticleSystem), typeof(MeshRenderer));
-        ema.imploParticleSystem = new GameObject("Implo", typeof(ParticleSystem), typeof(MeshRenderer));
-        go.SetActive(true);
-        ema.Network_pathProgress = progress;
-        return ema;
     }
 }

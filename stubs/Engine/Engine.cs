@@ -367,12 +367,6 @@ public static class Engine
     internal static void AddTimer(MonoBehaviour owner, string method, float delay, float repeat) =>
         s_timers.Add(new Timer { owner = owner, method = method, due = time + delay, repeat = repeat });
 
-    internal static void CancelTimers(MonoBehaviour owner, string method)
-    {
-        foreach (var t in s_timers)
-            if (ReferenceEquals(t.owner, owner) && (method == null || t.method == method)) t.dead = true;
-    }
-
     static void RunTimers()
     {
         foreach (var t in s_timers.ToArray())

@@ -152,8 +152,6 @@ public class MonoBehaviour : Behaviour
     public void StopAllCoroutines() => Engine.StopCoroutines(this, null);
     public void Invoke(string methodName, float time) => Engine.AddTimer(this, methodName, time, 0);
     public void InvokeRepeating(string methodName, float time, float repeatRate) => Engine.AddTimer(this, methodName, time, repeatRate);
-    public void CancelInvoke() => Engine.CancelTimers(this, null);
-    public void CancelInvoke(string methodName) => Engine.CancelTimers(this, methodName);
 }
 
 public class YieldInstruction { }

@@ -7,14 +7,13 @@ namespace UnityEngine;
 public abstract class Collider2D : Behaviour
 {
     public bool isTrigger;
-    public Vector2 offset;
 
     internal Vector2 Center
     {
         get
         {
-            Vector3 p = transform.position, s = transform.localScale;
-            return new Vector2(p.x + offset.x * s.x, p.y + offset.y * s.y);
+            Vector3 p = transform.position;
+            return new Vector2(p.x, p.y);
         }
     }
 

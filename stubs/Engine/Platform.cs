@@ -44,7 +44,6 @@ public sealed class WWW
         catch (Exception e) { error = e.Message; }
     }
 
-    public bool isDone => _task.IsCompleted;
     public string text { get; private set; } = "";
     public string error { get; private set; }
     public Dictionary<string, string> responseHeaders { get; private set; } = new Dictionary<string, string>();
@@ -75,8 +74,6 @@ public static class Resources
         string file = Directory.Exists(dir) ? Directory.GetFiles(dir, name + ".*").FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == name) : null;
         return file == null ? null : new TextAsset(File.ReadAllText(file)) { name = name };
     }
-
-    public static T Load<T>(string path) where T : Object => Load(path) as T;
 }
 
 /// <summary>Stored settings: playerprefs.json in $UNITY_PREFS_DIR (else the working directory), read at first use, written by Save.</summary>
@@ -155,7 +152,7 @@ public sealed class Compass
     public float trueHeading { get; set; }
 }
 
-public enum LocationServiceStatus { Stopped, Initializing, Running, Failed }
+public enum LocationServiceStatus { Stopped, Initializing, Running }
 
 public struct LocationInfo
 {
@@ -166,7 +163,6 @@ public struct LocationInfo
 public sealed class LocationService
 {
     bool _started, _fixed;
-    public bool isEnabledByUser => true;
     public LocationServiceStatus status => !_started ? LocationServiceStatus.Stopped : _fixed ? LocationServiceStatus.Running : LocationServiceStatus.Initializing;
     public LocationInfo lastData { get; private set; }
     public void Start(float desiredAccuracyInMeters = 10f, float updateDistanceInMeters = 10f) => _started = true;

@@ -44,15 +44,12 @@ public class MeshRenderer : Renderer { }
 public class SpriteRenderer : Renderer
 {
     public Color color = Color.white;
-    public Sprite sprite;
 }
 
 /// <summary>A line through positions, with widths and colours (nothing is drawn).</summary>
 public class LineRenderer : Renderer
 {
     [SerializeField] Vector3[] _positions = new Vector3[2];
-    public float startWidth = 1, endWidth = 1;
-    public Color startColor = Color.white, endColor = Color.white;
 
     public void SetPosition(int index, Vector3 position)
     {
@@ -60,9 +57,8 @@ public class LineRenderer : Renderer
         _positions[index] = position;
     }
 
-    public Vector3 GetPosition(int index) => _positions[index];
-    public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
-    public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
+    public void SetWidth(float start, float end) { }
+    public void SetColors(Color start, Color end) { }
 }
 
 public class TextMesh : Component
@@ -90,7 +86,6 @@ public class Material : Object
     public void SetColor(string name, Color value) => _values[name] = value;
     public Color GetColor(string name) => _values.TryGetValue(name, out var v) ? (Color)v : Color.white;
     public void SetFloat(string name, float value) => _values[name] = value;
-    public float GetFloat(string name) => _values.TryGetValue(name, out var v) ? (float)v : 0;
     public void SetVector(string name, Vector3 value) => _values[name] = value;
 }
 
@@ -176,7 +171,7 @@ public class MeshFilter : Component
     public Mesh sharedMesh { get => _mesh; set => _mesh = value; }
 }
 
-public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Nothing = 4 }
 
 /// <summary>An orthographic camera looking along +z around its position (rotation ignored).</summary>
 public class Camera : Behaviour
@@ -216,9 +211,7 @@ public class AudioSource : Behaviour
     public AudioClip clip;
     public float volume = 1f;
     public bool mute, loop;
-    public bool isPlaying { get; private set; }
-    public void Play() => isPlaying = clip != null;
-    public void Stop() => isPlaying = false;
+    public void Play() { }
     public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }
 }
 

@@ -45,13 +45,11 @@ public class InputField : Selectable
     public string text = "";
 }
 
-/// <summary>A slider; a new value raises onValueChanged.</summary>
+/// <summary>A slider.</summary>
 public class Slider : Selectable
 {
     [SerializeField] float _value;
-    public SliderEvent onValueChanged = new SliderEvent();
-    public float value { get => _value; set { if (_value == value) return; _value = value; onValueChanged.Invoke(value); } }
-    public class SliderEvent : UnityEvent<float> { }
+    public float value { get => _value; set => _value = value; }
 }
 
 /// <summary>A choice among options; a new value (clamped to the options) raises onValueChanged.</summary>

@@ -25,7 +25,7 @@ public struct Vector2
     public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
 }
 
-/// <summary>A 3D vector; == is approximate, as in Unity.</summary>
+/// <summary>A 3D vector.</summary>
 public struct Vector3
 {
     public float x, y, z;
@@ -45,11 +45,8 @@ public struct Vector3
     public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
     public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
     public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-    public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
     public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
     public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
-    public static bool operator ==(Vector3 a, Vector3 b) => (a - b).sqrMagnitude < 9.99999944E-11f;
-    public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
     public override bool Equals(object other) => other is Vector3 v && x == v.x && y == v.y && z == v.z;
     public override int GetHashCode() => (x, y, z).GetHashCode();
     public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1})", x, y, z);
@@ -58,8 +55,7 @@ public struct Vector3
 /// <summary>A rotation; only identity is used.</summary>
 public struct Quaternion
 {
-    public float x, y, z, w;
-    public static Quaternion identity => new Quaternion { w = 1 };
+    public static Quaternion identity => new Quaternion();
 }
 
 public struct Color
@@ -101,8 +97,6 @@ public struct Bounds
     public Vector3 center, size;
     public Bounds(Vector3 center, Vector3 size) { this.center = center; this.size = size; }
     public Vector3 extents => size * 0.5f;
-    public Vector3 min => center - extents;
-    public Vector3 max => center + extents;
 }
 
 public static class Mathf
@@ -141,5 +135,4 @@ public static class Random
 public static class Time
 {
     public static float deltaTime { get; internal set; }
-    public static float time => (float)Engine.time;
 }

@@ -1,4 +1,3 @@
-// A cell of the path finding grid.
 using UnityEngine;
 
 namespace Geoglyph.AStar

@@ -1,4 +1,3 @@
-// A* path finding on a square grid around the map centre; buildings block cells.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -50,16 +49,21 @@ namespace Geoglyph.AStar
             var cost = new Dictionary<Cell, float> { { start, 0f } };
             var cameFrom = new Dictionary<Cell, Cell>();
             var closed = new HashSet<Cell>();
-            var open = new PriorityQueue<Cell, float>();
-            open.Enqueue(start, Heuristic(start, goal));
+            var estimate = new Dictionary<Cell, float> { { start, Heuristic(start, goal) } };
+            var open = new List<Cell> { start };
 
             while (open.Count > 0)
             {
-                Cell current = open.Dequeue();
+                Cell current = open[0];
+                foreach (Cell cell in open)
+                {
+                    if (estimate[cell] < estimate[current])
+                        current = cell;
+                }
+                open.Remove(current);
                 if (current == goal)
                     return Retrace(cameFrom, goal);
-                if (!closed.Add(current))
-                    continue;
+                closed.Add(current);
 
                 for (int dx = -1; dx <= 1; dx++)
                 {
@@ -78,7 +82,9 @@ namespace Geoglyph.AStar
 
                         cost[next] = nextCost;
                         cameFrom[next] = current;
-                        open.Enqueue(next, nextCost + Heuristic(next, goal));
+                        estimate[next] = nextCost + Heuristic(next, goal);
+                        if (!open.Contains(next))
+                            open.Add(next);
                     }
                 }
             }

@@ -14,7 +14,13 @@ namespace Geoglyph.Framework.Extensions
         /// </summary>
         public static string ToMD5Hash(this string value)
         {
-            return Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(value)));
+            using (MD5 md5 = MD5.Create())
+            {
+                var hash = new StringBuilder();
+                foreach (byte b in md5.ComputeHash(Encoding.UTF8.GetBytes(value)))
+                    hash.Append(b.ToString("x2"));
+                return hash.ToString();
+            }
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-// A smooth curve (cardinal spline) through waypoints, walked by arc length and drawn as a flat strip.
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-// Ear clipping triangulation of a simple polygon.
 using System.Collections.Generic;
 using UnityEngine;
 

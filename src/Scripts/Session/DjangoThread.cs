@@ -1,4 +1,4 @@
-using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -14,7 +14,7 @@ namespace Geoglyph.Session
     public class DjangoThread
     {
         private readonly int _port;
-        private readonly ConcurrentQueue<string> _commands = new ConcurrentQueue<string>();
+        private readonly Queue<string> _commands = new Queue<string>();
         private TcpListener _listener;
 
         /// <summary>Listens on the port once started; port 0 listens to nothing.</summary>
@@ -43,9 +43,15 @@ namespace Geoglyph.Session
         /// </summary>
         public void Update()
         {
-            string command;
-            while (_commands.TryDequeue(out command))
+            while (true)
             {
+                string command;
+                lock (_commands)
+                {
+                    if (_commands.Count == 0)
+                        return;
+                    command = _commands.Dequeue();
+                }
                 if (command == "shutdown")
                 {
                     Debug.Log("[Server] Shutdown requested");
@@ -70,7 +76,10 @@ namespace Geoglyph.Session
                         string line;
                         while ((line = reader.ReadLine()) != null)
                         {
-                            _commands.Enqueue(line.Trim());
+                            lock (_commands)
+                            {
+                                _commands.Enqueue(line.Trim());
+                            }
                         }
                     }
                     catch (IOException)

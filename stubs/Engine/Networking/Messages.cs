@@ -12,8 +12,6 @@ namespace UnityEngine.Networking
     /// <summary>UNET's built-in message types.</summary>
     public class MsgType
     {
-        /// <summary>A lobby player's ready state.</summary>
-
         /// <summary>A client loaded the play scene.</summary>
         public const short LobbySceneLoaded = 44;
     }

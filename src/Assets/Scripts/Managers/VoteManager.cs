@@ -1,4 +1,3 @@
-// The vote to skip exploration and enter action mode.
 using Geoglyph.Game;
 using I2.Loc;
 using UnityEngine;

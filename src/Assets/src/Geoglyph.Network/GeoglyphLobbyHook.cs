@@ -1,4 +1,3 @@
-// Hands lobby player data to the game player.
 using UnityEngine;
 using UnityEngine.Networking;
 using Geoglyph.Game;

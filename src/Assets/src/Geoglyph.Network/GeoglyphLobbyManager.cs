@@ -1,4 +1,3 @@
-// The game's lobby manager: starts and stops server and client, hands lobby data to the game players.
 using UnityEngine;
 using UnityEngine.Networking;
 using Geoglyph.Django;
@@ -14,15 +13,6 @@ namespace Geoglyph.Network
         /// The lobby canvas, kept across levels; hidden while no lobby is shown.
         /// </summary>
         private GameObject _lobbyCanvas;
-
-        /// <summary>
-        /// Sets the scenes' defaults (lobby "Lobby", play "Game").
-        /// </summary>
-        public GeoglyphLobbyManager()
-        {
-            lobbyScene = "Lobby";
-            playScene = "Game";
-        }
 
         /// <summary>
         /// The running lobby manager, or null.

@@ -1,4 +1,3 @@
-// A player in the lobby: nickname, ready state, and the session creator's game parameters.
 using System.Collections;
 using UnityEngine;
 using UnityEngine.Networking;

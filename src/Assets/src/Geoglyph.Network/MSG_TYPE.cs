@@ -1,4 +1,3 @@
-// Network message numbers of the game's own messages.
 namespace Geoglyph.Network
 {
     /// <summary>

@@ -1,4 +1,3 @@
-// The EMA paths the server sends each client.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;

@@ -1,4 +1,3 @@
-// A ping a player set on the map, sent to every client.
 using UnityEngine;
 using UnityEngine.Networking;
 

@@ -1,4 +1,3 @@
-// Region data: OpenStreetMap elements around a location, read from the backend.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,6 +11,9 @@ namespace Geoglyph.Django
 {
     public static partial class DjangoService
     {
+        /// <summary>
+        /// Region data: the OpenStreetMap elements around a location, read from the backend.
+        /// </summary>
         private static IEnumerator TaskLoadRegionData(LocationData location, Action<bool, RegionData> done)
         {
             string url = djangoSettings.ServerAddress + "region/" + location.longitude.ToString("f5", CultureInfo.InvariantCulture) + "/" + location.latitude.ToString("f5", CultureInfo.InvariantCulture) + "/";

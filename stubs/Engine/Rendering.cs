@@ -46,7 +46,7 @@ public class SpriteRenderer : Renderer
     public Color color = Color.white;
 }
 
-/// <summary>A line through positions, with widths and colours (nothing is drawn).</summary>
+/// <summary>A line through positions (nothing is drawn).</summary>
 public class LineRenderer : Renderer
 {
     [SerializeField] Vector3[] _positions = new Vector3[2];

@@ -92,6 +92,7 @@ public class DjangoServiceTests : EngineTest
         var (ready, error) = Call<(bool, string)>(done => DjangoService.WaitForServerInstanceCreated("unknown", (o, e) => done((o, e))));
         Assert.False(ready);
         Assert.Contains("404", error);
+        Assert.Equal(-1, Call<int>(done => DjangoService.RetrieveScore("nobody@test.ch", done)));
     }
 
     [Fact]

@@ -59,7 +59,7 @@ public class JobTests
     {
         readonly Process _host;
 
-        public Live(params string[] args) => _host = GameRun.StartHost(null, null, args);
+        public Live(string backend, params string[] args) => _host = GameRun.StartHost(null, backend, args);
 
         public bool Ended => _host.WaitForExit(100);
 
@@ -84,7 +84,7 @@ public class JobTests
     [Fact]
     public void Job01_Register()
     {
-        string id = Id(), email = id + "@x.com";
+        string id = Id(), email = id + "@x.com", prefs = Directory.CreateTempSubdirectory("prefs").FullName;
         var s = Shows(GameRun.Play($"""
             tap OpenRegisterButton
             type RegisterEmail {email}
@@ -101,14 +101,16 @@ public class JobTests
             show
             tap InfoDialogOk
             tap OpenRegisterButton
+            type RegisterPassword other
             tap RegisterButton
             show
-            """));
+            """, prefs));
         Assert.Contains("Please enter your email, a nickname and a password.", s[0]);
         Assert.Contains("The nickname must not be longer than 20 characters.", s[1]);
         Assert.Contains("You have been registered.", s[2]);
         Assert.Contains($"LoginEmail: {email}\nLoginPassword: pw", s[2]);
         Assert.Contains("Email already registered.", s[3]);
+        Assert.Contains($"LoginEmail: {email}\nLoginPassword: pw", GameRun.Play("show", prefs));
     }
 
     [Fact]
@@ -166,10 +168,13 @@ public class JobTests
         float d = Distance(At(easy[1], "Enemy").Single());
         Assert.InRange(d, 90, 100);
 
-        var custom = Shows(GameRun.Play(Account(Id() + "@x.com", "Ann") + Session(Custom("0.01 1 1 1 4 30"), 2) + skip + "wait 1.5\nshow"));
-        Assert.Contains("ExplorationTowers: 4", custom[0]);
-        Assert.Contains("ExplorationTime: 00 : 2", custom[0]);
-        Assert.InRange(Distance(At(custom[1], "Enemy").Single()), 190, 200);
+        string noSpeed = Custom(" 1 1 1 4 30") + "show\ntap InfoDialogOk\ntype CustomEmaSpeed 0.01\ntap CustomNextButton\n";
+        var custom = Shows(GameRun.Play(Account(Id() + "@x.com", "Ann") + Session(noSpeed, 2) + skip + "wait 1.5\nshow"));
+        Assert.Contains("CustomNextButton: [button]", custom[0]);
+        Assert.Contains("InfoDialogText: Please enter a number in every field.", custom[0]);
+        Assert.Contains("ExplorationTowers: 4", custom[1]);
+        Assert.Contains("ExplorationTime: 00 : 2", custom[1]);
+        Assert.InRange(Distance(At(custom[2], "Enemy").Single()), 190, 200);
     }
 
     [Fact]
@@ -290,6 +295,19 @@ public class JobTests
     }
 
     [Fact]
+    public void Job10_MapWithoutRegionDataStillStartsTheExploration()
+    {
+        string backend = GameRun.StartBackend(out var process);
+        using var game = new Live(backend);
+        game.Do(Account(Id() + "@x.com", "Ann") + Session(Custom("50 2 3 1 3 600")).Replace("tap ReadyButton\nwait 1\n", ""));
+        process.Kill();
+        process.WaitForExit();
+        string s = game.Do("tap ReadyButton\nwait 1\nshow");
+        Assert.Contains("Failed loading region data.", s);
+        Assert.Contains("ExplorationTime: 09 : 5", s);
+    }
+
+    [Fact]
     public void Job11_Exploration()
     {
         string nick = "N" + Id();
@@ -358,7 +376,7 @@ public class JobTests
     [Fact]
     public void Job14_Treasures()
     {
-        using var game = new Live();
+        using var game = new Live(null);
         game.Do(Account(Id() + "@x.com", "Ann") + Session(Custom("0.3 2 1 1 3 10")) + "tap MoreButton\ntap SkipExplorationButton");
         string s = "";
         for (int i = 0; i < 62 && !s.Contains("Treasure at"); i++)
@@ -473,7 +491,7 @@ public class JobTests
         int State() => (int)JsonNode.Parse(Get($"server/getinstancestate/{id}/?format=json"))["result"];
         Get($"server/update/{id}/3");
         int comport = GameRun.FreePort(), port = GameRun.FreePort();
-        using var server = new Live("--server", "--port", port.ToString(), "--sessionid", "default", "--serverid", id, "--comport", comport.ToString());
+        using var server = new Live(null, "--server", "--port", port.ToString(), "--sessionid", "default", "--serverid", id, "--comport", comport.ToString());
         string log = server.Do("wait 1\nshow");
         Assert.Contains($"[Server] Listening for commands on port {comport}", log);
         Assert.Contains($"[Server] Started game server {id} on port {port}", log);

@@ -166,9 +166,12 @@ public class RulesTests : EngineTest
         var owner = NewPlayer(Vector3.zero, 1);
         var helper = NewPlayer(new Vector3(5, 0, 0));
         var away = NewPlayer(new Vector3(50, 0, 0));
+        var gone = NewPlayer(new Vector3(-5, 0, 0));
         var ema = NewEma(new Vector3(2, 0, 0));
         owner.CmdSpawnTower();
         var tower = Object.FindObjectOfType<TowerHandler>();
+        Engine.Step(Dt);
+        Object.Destroy(gone.gameObject); // leaves with no exit trigger
 
         var seen = new List<(string State, float Time)>();
         for (int i = 1; i <= 240; i++)

@@ -81,6 +81,8 @@ public class ViewTests : EngineTest
         walker.transform.position = new Vector3(5, 0, 0);
         Run(0.25f);
         Assert.Equal((new Vector2(5, 0), new Vector2(3, 0), 20), (Point(0), Point(1), points.Count));
+        Run(25); // standing still: a point fades each second after 20 s
+        Assert.InRange(points.Count, 14, 16);
     }
 
     [Fact]

@@ -308,7 +308,7 @@ namespace Geoglyph.Game
         }
 
         /// <summary>
-        /// Sends CmdVoteActionMode to the server (UNET's generated call).
+        /// Sends CmdVoteActionMode to the server (UNET's generated call); with no transport, the command runs at once.
         /// </summary>
         public void CallCmdVoteActionMode(GameObject initiator)
         {
@@ -317,15 +317,11 @@ namespace Geoglyph.Game
                 Debug.LogError("Command function CmdVoteActionMode called on server.");
                 return;
             }
-            if (base.isServer)
-            {
-                CmdVoteActionMode(initiator);
-                return;
-            }
+            CmdVoteActionMode(initiator);
         }
 
         /// <summary>
-        /// Sends CmdVoteStay to the server (UNET's generated call).
+        /// Sends CmdVoteStay to the server (UNET's generated call); with no transport, the command runs at once.
         /// </summary>
         public void CallCmdVoteStay()
         {
@@ -334,15 +330,11 @@ namespace Geoglyph.Game
                 Debug.LogError("Command function CmdVoteStay called on server.");
                 return;
             }
-            if (base.isServer)
-            {
-                CmdVoteStay();
-                return;
-            }
+            CmdVoteStay();
         }
 
         /// <summary>
-        /// Sends CmdSpawnTower to the server (UNET's generated call).
+        /// Sends CmdSpawnTower to the server (UNET's generated call); with no transport, the command runs at once.
         /// </summary>
         public void CallCmdSpawnTower()
         {
@@ -351,11 +343,7 @@ namespace Geoglyph.Game
                 Debug.LogError("Command function CmdSpawnTower called on server.");
                 return;
             }
-            if (base.isServer)
-            {
-                CmdSpawnTower();
-                return;
-            }
+            CmdSpawnTower();
         }
 
         /// <summary>

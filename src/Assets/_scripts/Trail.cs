@@ -95,7 +95,7 @@ public class PlayerTrail : MonoBehaviour
             GameObject first = this._go.First.Value;
             GameObject last = this._go.Last.Value;
 
-            this._idleTime += Time.deltaTime;
+            this._idleTime += this.trackUpdate;
 
             if (Vector2.Distance(this.transform.position,
                                     first.transform.position) >= this.density)

@@ -183,9 +183,9 @@ namespace Geoglyph.Game
         }
 
         [ClientRpc]
-        private void RpcEndStatusBroadcast(int i)
+        private void RpcEndStatusBroadcast(GameObject player, int i)
         {
-            if (GameObject.FindGameObjectsWithTag("Player")[i].GetComponent<Player>().isLocalPlayer)
+            if (player.GetComponent<Player>().isLocalPlayer)
             {
                 if (gameOverPrefab != null)
                 {
@@ -328,7 +328,7 @@ namespace Geoglyph.Game
                     gameMode = GameMode.FINISHED;
                     for (int i = 0; i < GameObject.FindGameObjectsWithTag("Player").Length; i++)
                     {
-                        RpcEndStatusBroadcast(i);
+                        RpcEndStatusBroadcast(GameObject.FindGameObjectsWithTag("Player")[i], i);
                     }
 
                     return;

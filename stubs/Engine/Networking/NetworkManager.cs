@@ -110,17 +110,3 @@ namespace UnityEngine.Networking.Match
     /// <summary>Matchmaker info (unused).</summary>
     public class MatchInfo { }
 }
-
-namespace UnityEngine
-{
-    /// <summary>Legacy networking.</summary>
-    public class Network
-    {
-        /// <summary>Stops the network manager's client or host.</summary>
-        public static void Disconnect()
-        {
-            if (Networking.NetworkManager.singleton != null)
-                Networking.NetworkManager.singleton.StopHost();
-        }
-    }
-}

@@ -59,7 +59,7 @@ public class GameOver : MonoBehaviour
         if (timePlayed != null)
         {
             var t = System.TimeSpan.FromSeconds(stats.timePlayed);
-            timePlayed.text = string.Format("{0}:{1:00}", t.Minutes, t.Seconds);
+            timePlayed.text = string.Format("{0}:{1:00}", (int)t.TotalMinutes, t.Seconds);
         }
         if (neutralized != null)
         {

@@ -1,6 +1,7 @@
 using Geoglyph.Game;
 using Geoglyph.Framework;
 using Geoglyph.Session;
+using I2.Loc;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -20,12 +21,18 @@ public class CustomSessionNextButton : MonoBehaviour {
 
     public void OnClick()
     {
-        float speed = float.Parse(emaSpeed.text, CultureInfo.InvariantCulture);
-        float spawnTime = float.Parse(emaSpawnTime.text, CultureInfo.InvariantCulture);
-        int emasPerSpawnTime = int.Parse(emasPerSpawn.text, CultureInfo.InvariantCulture);
-        float cooldownTime = float.Parse(towerCooldownTime.text, CultureInfo.InvariantCulture);
-        int towersPerPlayerCounter = int.Parse(towersPerPlayer.text, CultureInfo.InvariantCulture);
-        int expTime= int.Parse(explorationTime.text, CultureInfo.InvariantCulture);
+        float speed, spawnTime, cooldownTime;
+        int emasPerSpawnTime, towersPerPlayerCounter, expTime;
+        if (!float.TryParse(emaSpeed.text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out speed)
+            || !float.TryParse(emaSpawnTime.text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out spawnTime)
+            || !int.TryParse(emasPerSpawn.text, NumberStyles.Integer, CultureInfo.InvariantCulture, out emasPerSpawnTime)
+            || !float.TryParse(towerCooldownTime.text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out cooldownTime)
+            || !int.TryParse(towersPerPlayer.text, NumberStyles.Integer, CultureInfo.InvariantCulture, out towersPerPlayerCounter)
+            || !int.TryParse(explorationTime.text, NumberStyles.Integer, CultureInfo.InvariantCulture, out expTime))
+        {
+            InfoDialog.Show(ScriptLocalization.Get("DIALOG_INVALID_SESSION_PARAMETERS"));
+            return;
+        }
         
         Singleton<SessionData>.Instance.GameParameters = new Geoglyph.Game.GameParameters(speed, spawnTime, emasPerSpawnTime, 
                                                                              cooldownTime,

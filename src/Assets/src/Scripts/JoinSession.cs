@@ -98,6 +98,7 @@ public class JoinSession : MonoBehaviour
         {
             Debug.Log(message);
             ProgressDialog.Hide();
+            InfoDialog.Show(message);
             return;
         }
 

@@ -32,9 +32,6 @@ public class RegisterButton : MonoBehaviour
         {
             Debug.Log("Register user " + email + " - " + nickname);
             Geoglyph.Django.DjangoService.RegisterPlayer(email, nickname, password, OnRegisterResponse);
-
-            PlayerPrefs.SetString("email", email);
-            PlayerPrefs.SetString("password", password);
         }
     }
 
@@ -43,6 +40,9 @@ public class RegisterButton : MonoBehaviour
         InfoDialog.Show(message);
         
         if (ok) {
+            PlayerPrefs.SetString("email", emailField.text);
+            PlayerPrefs.SetString("password", passwordField.text);
+
             loginEmail.text = emailField.text;
             loginPassword.text = passwordField.text;
             loginScreen.SetActive(true);

@@ -50,7 +50,7 @@ namespace Geoglyph.Game
       private Dictionary<StreetType, Pair<float, Material>> _renderSettings;
       private LocationData _center; //Center of the map
       private RegionData _regionData; //Data loaded from the API
-      private bool _mapLoaded; //True when map has been fully loaded
+      private bool _mapLoaded; //True when map has been fully loaded, or its region data failed to load
       private bool _pathsCreated; //True when paths have been created
       private List<Vector3> _spawnPoints; //Path spawn points
       private List<List<Vector3>> _pathData; //Data for the path, in the form of a list of waypoints
@@ -195,7 +195,7 @@ namespace Geoglyph.Game
 
          for (int i = 1; i <= sourceCount; ++i)
          {
-            if (i >= possibleSources.Count)
+            if (i > possibleSources.Count)
                break;
 
             Cell source = possibleSources[possibleSources.Count - i];
@@ -299,6 +299,7 @@ namespace Geoglyph.Game
          if(!succes)
          {
             Debug.Log("Failed loading region data.");
+            _mapLoaded = true;
             return;
          }
 

@@ -416,7 +416,7 @@ namespace Geoglyph.Django
 			
 			string hash = Extensions.ToMD5Hash(time + djangoSettings.Salt);
 			
-			string url = string.Format("{0}user/score/{1}/{2}/{3}/", djangoSettings.ServerAddress, time, hash, Extensions.ToBase64(userEmail));
+			string url = string.Format("{0}user/score/{1}/{2}/{3}/", djangoSettings.ServerAddress, time, hash, Uri.EscapeDataString(Extensions.ToBase64(userEmail)));
 			
 			WWWForm form = new WWWForm();
 			form.AddField("score", score);
@@ -455,7 +455,7 @@ namespace Geoglyph.Django
 
 			string hash = Extensions.ToMD5Hash(time + djangoSettings.Salt);
 			
-			string url = string.Format("{0}user/score/{1}/{2}/{3}/", djangoSettings.ServerAddress, time, hash, Extensions.ToBase64(userEmail));
+			string url = string.Format("{0}user/score/{1}/{2}/{3}/", djangoSettings.ServerAddress, time, hash, Uri.EscapeDataString(Extensions.ToBase64(userEmail)));
 			
 			WWW www = new WWW(url);
 			yield return www;
@@ -481,6 +481,10 @@ namespace Geoglyph.Django
 					{
 						done(serverScore);
 					}
+				}
+				else if (done != null)
+				{
+					done(-1);
 				}
 			}
 			else
@@ -672,7 +676,7 @@ namespace Geoglyph.Django
 			string time = ((Int32)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0))
 			               .TotalSeconds).ToString();
 
-			string hashbase = Extensions.ToBase64(time + djangoSettings.Salt);
+			string hashbase = Extensions.ToMD5Hash(time + djangoSettings.Salt);
 			
 			string url = string.Format("{0}highscore/{1}/{2}/", djangoSettings.ServerAddress, time, hashbase);
 			

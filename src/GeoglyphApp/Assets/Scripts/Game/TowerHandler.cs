@@ -227,6 +227,7 @@ namespace Geoglyph.Game {
 
         // Default Unity functions
         void Update() {
+            playersInRange.RemoveAll( player => player == null );
             _speedText.GetComponent<TextMesh>().text = "x" + playersInRange.Count.ToString();
             UpdateTimers( playersInRange.Count );
             UpdateUI();

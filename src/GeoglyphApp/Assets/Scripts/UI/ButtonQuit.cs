@@ -12,7 +12,7 @@ public class ButtonQuit : MonoBehaviour {
 	}
 
 	private void DialogOk() {
-		Network.Disconnect();
+		GeoglyphLobbyManager.DisconnectClient( false );
 		Application.Quit();
 	}
 }

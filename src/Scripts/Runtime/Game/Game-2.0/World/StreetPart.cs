@@ -85,6 +85,16 @@ namespace Geoglyph.Game
                 }
             }
 
+            if (vertices3.Count == 2)
+            {
+                // Straight segment: both ends take its normal
+                Vector3 step = vertices3[1] - vertices3[0];
+                Vector2 segmentNormal = new Vector2(-step.y, step.x);
+                segmentNormal.Normalize();
+                normal.Add(segmentNormal);
+                normal.Add(segmentNormal);
+            }
+
             // Create new  vectors for calculated mesh data
             List<Vector3> meshVertices = new List<Vector3>();
             List<Vector3> meshNormals = new List<Vector3>();

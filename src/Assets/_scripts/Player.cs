@@ -223,28 +223,28 @@ namespace Geoglyph.Game
             this.playerSprite.SetActive(false);
             this.otherPlayerSprite.SetActive(true);
 
-            var varhavalue = UnityEngine.Random.Range(0, 6);
-            Color playercol;
-            if (varhavalue == 1)
+            var haloColorIndex = UnityEngine.Random.Range(0, 6);
+            Color haloColor;
+            if (haloColorIndex == 1)
             {
-                playercol =  GameTheming.playerHaloColor1;
+                haloColor =  GameTheming.playerHaloColor1;
             }
-            else if (varhavalue == 2){
-                playercol = GameTheming.playerHaloColor2;
+            else if (haloColorIndex == 2){
+                haloColor = GameTheming.playerHaloColor2;
             }
-            else if (varhavalue == 3){
-                playercol = GameTheming.playerHaloColor3;
+            else if (haloColorIndex == 3){
+                haloColor = GameTheming.playerHaloColor3;
             }
-            else if (varhavalue == 4){
-                playercol = GameTheming.playerHaloColor4;
+            else if (haloColorIndex == 4){
+                haloColor = GameTheming.playerHaloColor4;
             }
-            else if (varhavalue == 5){
-                playercol = GameTheming.playerHaloColor5;
+            else if (haloColorIndex == 5){
+                haloColor = GameTheming.playerHaloColor5;
             }else{
-                playercol = GameTheming.playerHaloColor6;
+                haloColor = GameTheming.playerHaloColor6;
             }
 
-            this.playerHalo.GetComponent<SpriteRenderer>().color = playercol;
+            this.playerHalo.GetComponent<SpriteRenderer>().color = haloColor;
 
             var viewportIntersectionHandler =
                 GetComponent<ViewportIntersectionHandler>(); 
@@ -357,14 +357,13 @@ namespace Geoglyph.Game
             }
             set
             {
-                int num = value;
                 if (NetworkServer.localClientActive && !base.syncVarHookGuard)
                 {
                     base.syncVarHookGuard = true;
                     this.OnScoreChanged(value);
                     base.syncVarHookGuard = false;
                 }
-                base.SetSyncVar<int>(num, ref score, 2u);
+                base.SetSyncVar<int>(value, ref score, 2u);
             }
         }
 
@@ -379,14 +378,13 @@ namespace Geoglyph.Game
             }
             set
             {
-                int num = value;
                 if (NetworkServer.localClientActive && !base.syncVarHookGuard)
                 {
                     base.syncVarHookGuard = true;
                     this.OnAvailableTowersChanged(value);
                     base.syncVarHookGuard = false;
                 }
-                base.SetSyncVar<int>(num, ref availableTowers, 4u);
+                base.SetSyncVar<int>(value, ref availableTowers, 4u);
             }
         }
     }

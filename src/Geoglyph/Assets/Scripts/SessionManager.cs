@@ -30,7 +30,7 @@ namespace Geoglyph.Session
         // Command Line Args
         private CommandLineArgs commandLineArgs;
 
-        // djando server
+        // django server
         private DjangoThread _djangoThread = null;
 
 

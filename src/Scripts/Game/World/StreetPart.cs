@@ -27,15 +27,15 @@ namespace Geoglyph.Game
 
         protected override Mesh CreateMesh(List<Vector2> vert, Vector2 anchorPos, float width)
         {
-            double latMulti = Geodesics.MeterPerLongtitude(anchorPos.y);
-            double lonMulti = Geodesics.MeterPerLatitude();
+            double meterPerLong = Geodesics.MeterPerLongtitude(anchorPos.y);
+            double meterPerLat = Geodesics.MeterPerLatitude();
 
             List<Vector3> vertices3 = new List<Vector3>();
 
             foreach (Vector2 v2 in vert)
             {
-                float x = (float)((v2.x - anchorPos.x) * latMulti);
-                float y = (float)((v2.y - anchorPos.y) * lonMulti);
+                float x = (float)((v2.x - anchorPos.x) * meterPerLong);
+                float y = (float)((v2.y - anchorPos.y) * meterPerLat);
                 Vector2 convertedVector = new Vector2(x , y);
                 vertices3.Add(convertedVector);
             }

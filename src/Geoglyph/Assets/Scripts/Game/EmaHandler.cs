@@ -160,14 +160,13 @@ namespace Geoglyph.Game
 			[param: In]
 			set
 			{
-				bool num = value;
 				if (NetworkServer.localClientActive && !base.syncVarHookGuard)
 				{
 					base.syncVarHookGuard = true;
 					this.OnDeathAnimationStarted(value);
 					base.syncVarHookGuard = false;
 				}
-				base.SetSyncVar<bool>(num, ref deathAnimationStarted, 1u);
+				base.SetSyncVar<bool>(value, ref deathAnimationStarted, 1u);
 			}
 		}
 
@@ -196,30 +195,30 @@ namespace Geoglyph.Game
                 return true;
             }
 
-            bool flag = false;
+            bool wroteDirtyBits = false;
             if ((base.syncVarDirtyBits & 1u) != 0u)
             {
-                if (!flag)
+                if (!wroteDirtyBits)
                 {
                     writer.WritePackedUInt32(base.syncVarDirtyBits);
-                    flag = true;
+                    wroteDirtyBits = true;
                 }
                 writer.Write(deathAnimationStarted);
             }
             if ((base.syncVarDirtyBits & 2u) != 0u)
             {
-                if (!flag)
+                if (!wroteDirtyBits)
                 {
                     writer.WritePackedUInt32(base.syncVarDirtyBits);
-                    flag = true;
+                    wroteDirtyBits = true;
                 }
                 writer.Write(_pathProgress);
             }
-            if (!flag)
+            if (!wroteDirtyBits)
             {
                 writer.WritePackedUInt32(base.syncVarDirtyBits);
             }
-            return flag;
+            return wroteDirtyBits;
         }
 
         /// <summary>
@@ -233,12 +232,12 @@ namespace Geoglyph.Game
                 _pathProgress = reader.ReadSingle();
                 return;
             }
-            int num = (int)reader.ReadPackedUInt32();
-            if ((num & 1) != 0)
+            uint dirtyBits = reader.ReadPackedUInt32();
+            if ((dirtyBits & 1u) != 0u)
             {
                 OnDeathAnimationStarted(reader.ReadBoolean());
             }
-            if ((num & 2) != 0)
+            if ((dirtyBits & 2u) != 0u)
             {
                 _pathProgress = reader.ReadSingle();
             }

@@ -300,7 +300,7 @@ namespace Geoglyph.Game
             var screenPosition = finger.ScreenPosition;
 
             // Get the world position of the screen position
-            var worldPosition = (Vector3)Camera.main.ScreenToWorldPoint(screenPosition);
+            var worldPosition = Camera.main.ScreenToWorldPoint(screenPosition);
             worldPosition.z = 0.0f;
 
             CmdSendPing(worldPosition);

@@ -55,7 +55,7 @@ public class PlayerTrail : MonoBehaviour
             GameObject o =
                 Instantiate(this.mask,
                             new Vector3(0, 0, (int)this.zLayer),
-                            Quaternion.identity) as GameObject;
+                            Quaternion.identity);
 
             o.GetComponent<SpriteRenderer>().color = col;
             o.transform.SetParent(GameObject.Find("PlayerTracks").transform);

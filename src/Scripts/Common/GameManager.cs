@@ -189,7 +189,7 @@ namespace Geoglyph.Game
             {
                 if (gameOverPrefab != null)
                 {
-                    var newGo = Instantiate(gameOverPrefab, Vector3.zero, Quaternion.identity) as GameObject;
+                    var newGo = Instantiate(gameOverPrefab, Vector3.zero, Quaternion.identity);
                     var gameover = newGo.GetComponent<GameOver>();
 
                     Debug.Log("SetGameOverStats()");
@@ -345,7 +345,7 @@ namespace Geoglyph.Game
                         var pos = new Vector3(Random.Range(-maxRange, maxRange), Random.Range(-maxRange, maxRange), (float)treasureZLayer);
 
                         // Spawn treasure on Server
-                        var go = Instantiate(treasurePrefab, pos, Quaternion.identity) as GameObject;
+                        var go = Instantiate(treasurePrefab, pos, Quaternion.identity);
                         NetworkServer.Spawn(go);
 
                         // Notify players.

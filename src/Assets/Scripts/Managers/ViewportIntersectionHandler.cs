@@ -60,7 +60,7 @@ namespace Geoglyph.Viewport
             }
             else
             {
-                _thumb = Instantiate(thumbPrefab, new Vector3(pos.x, pos.y, (int)zLayer), Quaternion.identity) as GameObject;
+                _thumb = Instantiate(thumbPrefab, new Vector3(pos.x, pos.y, (int)zLayer), Quaternion.identity);
             }
         }
 

@@ -145,7 +145,7 @@ namespace Geoglyph.Game
             for (int i = 0; i < _spawnPoints.Count; ++i)
             {
                //Spawn & network spawn spawn-point prefab
-               GameObject spawnPointObj = Instantiate(spawnPointPrefab, _spawnPoints[i], Quaternion.identity) as GameObject;
+               GameObject spawnPointObj = Instantiate(spawnPointPrefab, _spawnPoints[i], Quaternion.identity);
                spawnPointObj.transform.SetParent(spawnPoints.transform, true);
                NetworkServer.Spawn(spawnPointObj);
 

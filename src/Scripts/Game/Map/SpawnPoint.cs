@@ -45,7 +45,7 @@ namespace Geoglyph.Game{
 	            _timeElapsed += Time.deltaTime;
 
 	            if (_timeElapsed > timeBetweenSpawns){
-					GameObject clone = Instantiate(enemyPrefab, transform.position, Quaternion.identity) as GameObject;
+					GameObject clone = Instantiate(enemyPrefab, transform.position, Quaternion.identity);
 					clone.transform.SetParent(transform);
 					NetworkServer.Spawn(clone);
 

@@ -60,12 +60,12 @@ namespace Geoglyph.Ping
 
            PingMessage message = netMsg.ReadMessage<PingMessage>();
 
-           GameObject ping = Instantiate(pingPrefab, new Vector3(message.worldPos.x, message.worldPos.y, (int)zLayer),Quaternion.identity) as GameObject;
+           GameObject ping = Instantiate(pingPrefab, new Vector3(message.worldPos.x, message.worldPos.y, (int)zLayer),Quaternion.identity);
            ping.transform.SetParent(gameObject.transform, true);
 
            StartCoroutine(DelayedDestroy(ping, timeToDisplay));
 
-           GameObject pingText = Instantiate(pingTextPrefab, Vector3.zero, Quaternion.identity) as GameObject;
+           GameObject pingText = Instantiate(pingTextPrefab, Vector3.zero, Quaternion.identity);
            string text = ScriptLocalization.Get("NOTIFICATION_PING_MESSAGE");
 
            // Format notification

@@ -192,7 +192,7 @@ namespace Geoglyph.Django
             }
             else
             {
-                JObject serverdata = JObject.Parse((string)www.text);
+                JObject serverdata = JObject.Parse(www.text);
                 string serverId = (string)serverdata["server"]["id"];
                 GeoglyphLobbyManager.Instance.networkAddress = (string)serverdata["server"]["ip"];
                 GeoglyphLobbyManager.Instance.networkPort = (int)serverdata["server"]["port"];
@@ -231,7 +231,7 @@ namespace Geoglyph.Django
                 }
 
 
-                JObject result = JObject.Parse ((string)www.text);
+                JObject result = JObject.Parse (www.text);
 				
 				serverstate = (int)result["result"];
 
@@ -278,7 +278,7 @@ namespace Geoglyph.Django
 			else
 			{
 			
-	            JArray serverConfs = JArray.Parse((string)www.text);
+	            JArray serverConfs = JArray.Parse(www.text);
 	
 				List<string> configurations = serverConfs.Select(d => d.ToString()).ToList();
 				configurations.Add("local");
@@ -462,7 +462,7 @@ namespace Geoglyph.Django
 			
 			if (www.error == null)
 			{
-				JObject playerScore = JObject.Parse((string)www.text);
+				JObject playerScore = JObject.Parse(www.text);
 				if (playerScore == null)
 				{
 					if (done != null)
@@ -522,7 +522,7 @@ namespace Geoglyph.Django
 			
 			if (www.error == null)
 			{
-				JObject result = JObject.Parse((string)www.text);
+				JObject result = JObject.Parse(www.text);
 				
 				if (result != null)
 				{
@@ -592,7 +592,7 @@ namespace Geoglyph.Django
 			{
 				Debug.Log("WWW Ok!: " + www.text);
 				
-				JObject result = JObject.Parse((string)www.text);
+				JObject result = JObject.Parse(www.text);
 				if (result != null)
 				{
 					string error = (string)result["error"];
@@ -685,7 +685,7 @@ namespace Geoglyph.Django
 			
 			if (www.error == null)
 			{
-				JObject obj = JObject.Parse((string)www.text);
+				JObject obj = JObject.Parse(www.text);
 				if (obj == null)
 				{
 					Debug.Log("Malformed json: " + www.text);
@@ -760,7 +760,7 @@ namespace Geoglyph.Django
 			{
 				
 				Debug.Log(www.text);
-			    JObject obj = JObject.Parse((string)www.text);
+			    JObject obj = JObject.Parse(www.text);
 				
 				if (obj == null)
 				{

@@ -162,7 +162,7 @@ namespace Geoglyph.Game {
                         if( emaObject == null || emaObject.GetComponent<EmaHandler>().IsDying() ) {
                             // empty
                         } else {
-                            var _shot = (GameObject)Instantiate( shotPrefab, transform.position, Quaternion.identity );
+                            var _shot = Instantiate( shotPrefab, transform.position, Quaternion.identity );
                             _shot.GetComponent<ShotHandler>().Setup( gameObject, emaObject );
                             NetworkServer.Spawn( _shot );
                             emaObject.GetComponent<EmaHandler>().StartDeathAnimation();

@@ -26,7 +26,7 @@ public class DangerMapper : MonoBehaviour {
 			_emaThumbs.Clear();
 			foreach( var ema in _enemies ) {
 				var pathProgress = ema.GetComponent<EmaHandler>().PathProgress;
-				var newThumb = Instantiate( emaThumbPrefab, Vector3.zero, Quaternion.identity ) as GameObject;
+				var newThumb = Instantiate( emaThumbPrefab, Vector3.zero, Quaternion.identity );
 				newThumb.transform.SetParent( gameObject.transform, false );
 				newThumb.transform.localPosition = CalculatePosition( pathProgress );
 				_emaThumbs.Add( newThumb );

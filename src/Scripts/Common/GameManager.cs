@@ -335,8 +335,7 @@ namespace Geoglyph.Game
                 }
 
                 // spawn treasure
-                var currentTreasureTimer = _treasureSpawnTimer;
-                if (currentTreasureTimer <= 0)
+                if (_treasureSpawnTimer <= 0)
                 {
                     if (_treasureStartTimer)
                     {

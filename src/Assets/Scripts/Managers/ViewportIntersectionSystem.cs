@@ -73,12 +73,9 @@ namespace Geoglyph.Viewport
                 Vector3 objPos = go.transform.position;
                 Vector3 cameraPos = transform.position;
 
-                Vector2[] intersections = new Vector2[4];
-                intersections = CalculateIntersections(cameraPos, objPos);
+                Vector2[] intersections = CalculateIntersections(cameraPos, objPos);
 
-                float[] distances = new float[6];
-
-                distances = CalculateDistances(cameraPos, objPos, intersections);
+                float[] distances = CalculateDistances(cameraPos, objPos, intersections);
 
                 if (!IsInside(go))
                 {

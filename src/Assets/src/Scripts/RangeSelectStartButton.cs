@@ -65,8 +65,7 @@ public class RangeSelectStartButton : MonoBehaviour
 					}
 					else
 					{
-						string messageS = ScriptLocalization.Get("DIALOG_CANT_START_GAME_GPS");
-						InfoDialog.Show(messageS);
+						InfoDialog.Show(ScriptLocalization.Get("DIALOG_CANT_START_GAME_GPS"));
                     }
                 }
             });

@@ -20,13 +20,11 @@ public class RegisterButton : MonoBehaviour
 
         if (string.IsNullOrEmpty(email) || string.IsNullOrEmpty(nickname) || string.IsNullOrEmpty(password))
         {
-            string messageS = ScriptLocalization.Get("DIALOG_EMAIL_NICK_OR_PASSWORD_MISSING");
-            InfoDialog.Show(messageS);
+            InfoDialog.Show(ScriptLocalization.Get("DIALOG_EMAIL_NICK_OR_PASSWORD_MISSING"));
         }
         else if (nickname.Length > 20)
         {
-            string messageS = ScriptLocalization.Get("DIALOG_NICKNAME_TOO_LONG");
-            InfoDialog.Show(messageS);
+            InfoDialog.Show(ScriptLocalization.Get("DIALOG_NICKNAME_TOO_LONG"));
         }
         else
         {

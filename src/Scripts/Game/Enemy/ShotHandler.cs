@@ -48,11 +48,10 @@ namespace Geoglyph.Game{
 
 			float timer1 = f * shotLiveTime;
 			float timer2 = shotLiveTime - timer1;
-			float liveTimer2 = timer1;
 			// Live Time 75% -> 100%
 			float tempLifeTimer1 = (liveTimer - timer1) / timer2;
 			// Live Time 0% -> 75%
-			float tempLifeTimer2 = liveTimer/liveTimer2;
+			float tempLifeTimer2 = liveTimer/timer1;
 
 
 			if(liveTimer > timer1){

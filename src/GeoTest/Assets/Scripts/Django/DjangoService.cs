@@ -206,7 +206,7 @@ namespace Geoglyph.Django
 			
 			int serverstate = 0;
 			
-			while (serverstate < 2)
+			while (serverstate < (int)ServerState.Idle)
 			{
 				WWW www = new WWW(url);
 				yield return www;
@@ -237,7 +237,7 @@ namespace Geoglyph.Django
 
                 Debug.Log("Server is in state: " + serverstate);
 
-				if (serverstate == 100)
+				if (serverstate == (int)ServerState.Error)
 				{
                     Debug.Log("Something went wrong with the server...");
                     error = "Sorry, the server currently has some issues.";
@@ -246,7 +246,7 @@ namespace Geoglyph.Django
                     yield break;
 				}
 				
-				if (serverstate < 2)
+				if (serverstate < (int)ServerState.Idle)
 				{
 					yield return new WaitForSeconds(2.0f);
 				}

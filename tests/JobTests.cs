@@ -82,7 +82,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job01_Register()
+    public void Registration()
     {
         string id = Id(), email = id + "@x.com", prefs = Directory.CreateTempSubdirectory("prefs").FullName;
         var s = Shows(GameRun.Play($"""
@@ -114,7 +114,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job02_LogIn()
+    public void LogIn()
     {
         string email = Id() + "@x.com", prefs = Directory.CreateTempSubdirectory("prefs").FullName;
         var s = Shows(GameRun.Play(Register(email, "Ann") + """
@@ -151,7 +151,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job03_LogOut()
+    public void LogOut()
     {
         var s = Shows(GameRun.Play(Account(Id() + "@x.com", "Ann") + "tap LogoutButton\nwait 0.2\nshow"))[0];
         Assert.Contains("level: Login", s);
@@ -159,7 +159,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job04_Difficulty()
+    public void Difficulty()
     {
         const string skip = "show\ntap MoreButton\ntap SkipExplorationButton\n";
         var easy = Shows(GameRun.Play(Account(Id() + "@x.com", "Ann") + Session("tap DifficultyNextButton\n", 0) + skip + "wait 46\nshow"));
@@ -178,7 +178,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job05_CreateSession()
+    public void CreateSession()
     {
         string nick = "N" + Id();
         var s = Shows(GameRun.Play(Account(Id() + "@x.com", nick) + """
@@ -206,7 +206,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job06_JoinSession()
+    public void JoinSession()
     {
         string creator = "C" + Id(), nick = "N" + Id();
         Get($"server/createinstance/8.54/47.37/{Esc(creator)}/?format=json");
@@ -232,7 +232,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job07_GpsScreen()
+    public void GpsScreen()
     {
         var s = Shows(GameRun.Play(Account(Id() + "@x.com", "Ann") + """
             tap GpsButton
@@ -258,7 +258,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job08_Settings()
+    public void Settings()
     {
         string email = Id() + "@x.com", prefs = Directory.CreateTempSubdirectory("prefs").FullName;
         var s = Shows(GameRun.Play(Account(email, "Ann") + """
@@ -282,7 +282,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job09_LocalLobby()
+    public void LocalLobby()
     {
         Get($"register/0/0/{Esc("Dev")}/{Esc("dev@devlogin.example")}/{Esc("dev")}/");
         var s = Shows(GameRun.Play("wait 0.5\nshow\ntap HostButton\nwait 0.5\nshow\ntap ReadyButton\nwait 1\nshow", null, null, "--scene", "Lobby"));
@@ -295,7 +295,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job10_MapWithoutRegionDataStillStartsTheExploration()
+    public void MapWithoutRegionDataStillStartsTheExploration()
     {
         string backend = GameRun.StartBackend(out var process);
         using var game = new Live(backend);
@@ -308,7 +308,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job11_Exploration()
+    public void Exploration()
     {
         string nick = "N" + Id();
         var circle = string.Concat(Enumerable.Range(0, 25).Select(i => Gps(100 * Math.Cos(i * Math.PI / 12), 100 * Math.Sin(i * Math.PI / 12))));
@@ -329,7 +329,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job12_Action()
+    public void ActionMode()
     {
         var s = Shows(GameRun.Play(Account(Id() + "@x.com", "Ann") + Session(Custom("20 2 2 1 3 10"))
             + "wait 13\nshow\nwait 1\nshow\nwait 4\nshow\nwait 4\nshow"));
@@ -343,7 +343,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job13_Towers()
+    public void Towers()
     {
         var s = Shows(GameRun.Play(Account(Id() + "@x.com", "Ann") + Session(Custom("50 2 3 1 2 10")) + """
             tap SpawnTowerButton
@@ -374,7 +374,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job14_Treasures()
+    public void Treasures()
     {
         using var game = new Live(null);
         game.Do(Account(Id() + "@x.com", "Ann") + Session(Custom("0.3 2 1 1 3 10")) + "tap MoreButton\ntap SkipExplorationButton");
@@ -399,7 +399,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job15_GameOver()
+    public void GameOver()
     {
         string email = Id() + "@x.com", prefs = Directory.CreateTempSubdirectory("prefs").FullName;
         const string play = "tap MoreButton\ntap SkipExplorationButton\nwait 600\nshow";
@@ -421,7 +421,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job16_Pings()
+    public void Pings()
     {
         var s = Shows(GameRun.Play(Account(Id() + "@x.com", "Pia") + Session(Custom("50 2 3 1 3 600"))
             + "touch 300 300\nwait 0.1\nshow\ntouch 300 300 2\nwait 0.1\nshow\nwait 5\nshow"));
@@ -431,7 +431,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job18_GameMenu()
+    public void GameMenu()
     {
         string email = Id() + "@x.com", nick = "N" + Id();
         var s = Shows(GameRun.Play(Account(email, nick) + Session(Custom("50 2 3 1 3 600")) + """
@@ -485,7 +485,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job19_ServerInstance()
+    public void ServerInstance()
     {
         string id = (string)JsonNode.Parse(Get($"server/createinstance/8.54/47.37/{Esc(Id())}/?format=json"))["server"]["id"];
         int State() => (int)JsonNode.Parse(Get($"server/getinstancestate/{id}/?format=json"))["result"];
